@@ -1,0 +1,18 @@
+CREATE TABLE GarletorProductTypes (ProductTypeID INT PRIMARY KEY, Name NVARCHAR(100), IsActive BIT);
+CREATE TABLE GarletorSubCategories (SubCategoryID INT PRIMARY KEY, ProductTypeID INT, Name NVARCHAR(100), IsActive BIT);
+CREATE TABLE GarletorProducts (ProductID INT PRIMARY KEY, ProductTypeID INT, SubCategoryID INT, SubCategoryID2 INT, SubCategoryID3 INT, SubCategoryID4 INT, SubCategoryID5 INT, Name NVARCHAR(100), IsActive BIT, IsStockItem BIT, IsSmallProduct BIT, MasterProductID INT, IsRecipe BIT, MeasurementTypeID INT, CostPrice DECIMAL(18,4));
+CREATE TABLE GarletorSellingOptions (CommentID INT PRIMARY KEY, ProductID INT, GroupID INT, Comment NVARCHAR(100), Price DECIMAL(18,4), Quantity DECIMAL(18,4), IsActive BIT);
+CREATE TABLE GarletorRateNames (RateNameID INT PRIMARY KEY, Name NVARCHAR(100), RateType INT, AuthApps INT, IsActive BIT, VenueID INT, IsPackage BIT, IsOnline BIT);
+CREATE TABLE GarletorVenues (VenueID INT PRIMARY KEY, DefaultRateNameID INT, IsActive BIT);
+CREATE TABLE GarletorTerminals (PosTerminalID INT PRIMARY KEY, TermNo NVARCHAR(20), TermName NVARCHAR(100), IsActive BIT);
+CREATE TABLE GarletorTerminalCategories (PosTerminalID INT, CategoryID INT, StorageAreaID INT, PRIMARY KEY (PosTerminalID, CategoryID, StorageAreaID));
+CREATE TABLE GarletorUsers (UserID INT PRIMARY KEY, Firstname NVARCHAR(50), Lastname NVARCHAR(50), LoginPassword NVARCHAR(50), IsActive BIT, AuthApps INT);
+CREATE TABLE GarletorPaymentTypes (PaymentTypeID INT PRIMARY KEY, Name NVARCHAR(100), Description NVARCHAR(200), IsActive BIT, PosSelectable BIT);
+CREATE TABLE GarletorGoodsOnHand (GoodsOnHandID INT PRIMARY KEY, ProductID INT, StorageAreaID INT, BalanceAvail DECIMAL(18,4), UnitPrice DECIMAL(18,4));
+CREATE TABLE GarletorSequence (SequenceName NVARCHAR(50) PRIMARY KEY, LastValue INT);
+CREATE TABLE GarletorActivityLog (ActivityLogID INT PRIMARY KEY, ActivityDate DATETIME, Activity NVARCHAR(500), Category INT, ReferenceID INT, UserID INT);
+CREATE TABLE SdClosingStockList (ClosingStockListID INT PRIMARY KEY, CloseDate DATETIME, CreatedUserID INT);
+CREATE TABLE SdClosingStock (ClosingStockID INT PRIMARY KEY, ClosingStockListID INT, DayEndID INT, DateClosed DATETIME, StorageAreaID INT, ProductID INT, UnitsAvailable DECIMAL(18,4), MeasurementTypeID INT, CostPrice DECIMAL(18,4));
+CREATE TABLE SdClosingStockData (ClosingStockDataID INT PRIMARY KEY, ClosingStockListID INT, ProductID INT, OpeningStock DECIMAL(18,4), ClosingStock DECIMAL(18,4), PurchasedUnits DECIMAL(18,4), Sales DECIMAL(18,4), IssuedStock DECIMAL(18,4), UnitsTransferedToStorageArea DECIMAL(18,4), TransferedToStorageAreaIDs NVARCHAR(500), UnitsRecievedFromStorageArea DECIMAL(18,4), RecievedFromStorageAreaIDs NVARCHAR(500), Variance DECIMAL(18,4), VarianceReason NVARCHAR(2000), VarianceCostPerUnitAvg DECIMAL(18,4), CostPrice DECIMAL(18,4), AverageSellingPrice DECIMAL(18,4), StorageAreaID INT, StockUpdated BIT, IsSmallerUnit BIT, MaterProductID INT, SmallUnitProductID INT, IsRecipe BIT, CountTrans INT, ProductName NVARCHAR(100), StockLoss DECIMAL(18,4));
+CREATE TABLE SdStockTrans (StockTransID INT PRIMARY KEY, TransType INT, ProductID INT, StorageAreaID INT, ToStorageAreaID INT, Units DECIMAL(18,4), UnitPrice DECIMAL(18,4), TransDate DATETIME, Reason NVARCHAR(200));
+CREATE TABLE SdPosTabItems (PosTabItemID INT PRIMARY KEY, ProductID INT, StorageAreaID INT, Quantity DECIMAL(18,4), Price DECIMAL(18,4), OrderDate DATETIME, StockUpdated BIT);
