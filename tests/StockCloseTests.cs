@@ -6,10 +6,10 @@ namespace BelraBex.Tests
 {
     public class StockCloseTests
     {
-        // Ann; Cola (1) with its small unit Shot (2); a lot of 10 Cola in storage area 5 and a POS order line of 2.
+        // Ann; Cola (1) with its small unit Shot (2); lots of 1 and 9 Cola in storage area 5 and a POS order line of 2.
         private const string KStock = @"INSERT INTO GarletorUsers VALUES (1,'Ann','Lee','pw',1,1);
             INSERT INTO GarletorProducts (ProductID,Name,IsActive,IsSmallProduct,MasterProductID,IsRecipe,MeasurementTypeID,CostPrice) VALUES (1,'Cola',1,0,-1,0,3,1.5),(2,'Shot',1,1,1,0,3,0.5);
-            INSERT INTO GarletorGoodsOnHand VALUES (1,1,5,10,2),(2,2,6,4,0.5);
+            INSERT INTO GarletorGoodsOnHand VALUES (1,1,5,1,2),(2,2,6,4,0.5),(3,1,5,9,2);
             INSERT INTO SdPosTabItems VALUES (1,1,5,2,4,@Now,0);";
 
         [Fact]
@@ -21,7 +21,8 @@ namespace BelraBex.Tests
 
             var tRow = StockClose.GetStockCloseReportData(1, 5, 1).Single();
             Assert.Equal(new object[] { 0m, 2m, 4m, 8m, 2m, 1, true, "Cola", 2 }, new object[] { tRow.OpeningStock, tRow.Sales, tRow.AverageSellingPrice, tRow.ClosingStock, tRow.CostPrice, tRow.CountTrans, tRow.StockUpdated, tRow.ProductName, tRow.SmallUnitProductID });
-            Assert.Equal(8m, Database.Value("SELECT BalanceAvail FROM GarletorGoodsOnHand WHERE GoodsOnHandID=1"));
+            Assert.Equal(0m, Database.Value("SELECT BalanceAvail FROM GarletorGoodsOnHand WHERE GoodsOnHandID=1"));
+            Assert.Equal(8m, Database.Value("SELECT BalanceAvail FROM GarletorGoodsOnHand WHERE GoodsOnHandID=3"));
             Assert.Equal(1m, Database.Value("SELECT COUNT(*) FROM GarletorActivityLog WHERE UserID=1"));
         }
 
