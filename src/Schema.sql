@@ -5,7 +5,7 @@ CREATE TABLE GarletorSellingOptions (CommentID INT PRIMARY KEY, ProductID INT, G
 CREATE TABLE GarletorRateNames (RateNameID INT PRIMARY KEY, Name NVARCHAR(100), RateType INT, AuthApps INT, IsActive BIT, VenueID INT, IsPackage BIT, IsOnline BIT);
 CREATE TABLE GarletorVenues (VenueID INT PRIMARY KEY, DefaultRateNameID INT, IsActive BIT);
 CREATE TABLE GarletorTerminals (PosTerminalID INT PRIMARY KEY, TermNo NVARCHAR(20), TermName NVARCHAR(100), IsActive BIT);
-CREATE TABLE GarletorTerminalCategories (PosTerminalID INT, CategoryID INT, StorageAreaID INT, PRIMARY KEY (PosTerminalID, CategoryID, StorageAreaID));
+CREATE TABLE GarletorTerminalCategories (PosTerminalID INT, CategoryID INT, StorageAreaID INT);
 CREATE TABLE GarletorUsers (UserID INT PRIMARY KEY, Firstname NVARCHAR(50), Lastname NVARCHAR(50), LoginPassword NVARCHAR(50), IsActive BIT, AuthApps INT);
 CREATE TABLE GarletorPaymentTypes (PaymentTypeID INT PRIMARY KEY, Name NVARCHAR(100), Description NVARCHAR(200), IsActive BIT, PosSelectable BIT);
 CREATE TABLE GarletorGoodsOnHand (GoodsOnHandID INT PRIMARY KEY, ProductID INT, StorageAreaID INT, BalanceAvail DECIMAL(18,4), UnitPrice DECIMAL(18,4));

@@ -29,7 +29,7 @@ namespace BelraBex
                             {
                                 tPOSCategory.StorageAreaID = tALLocation.StorageAreaID;
                             }
-                            if (!tPOSCategoriesList.Contains(tPOSCategory))
+                            if (!tPOSCategoriesList.Exists(a => a.ProductTypeID == tPOSCategory.ProductTypeID && a.StorageAreaID == tPOSCategory.StorageAreaID))
                             {
                                 tPOSCategoriesList.Add(tPOSCategory);
                             }

@@ -178,7 +178,7 @@ namespace BelraBex
                             {
                                 tInsertIndex = tDateRangeList.FindLastIndex(r => r.StockUpdated == true && r.StorageAreaID == dataList.StorageAreaID);
                                 tInsertIndex++;
-                                if (tInsertIndex < 0 || tInsertIndex >= tDateRangeList.Count)
+                                if (tInsertIndex < 0 || tInsertIndex > tDateRangeList.Count)
                                 {
                                     tInsertIndex = 0;
                                 }

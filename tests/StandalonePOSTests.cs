@@ -10,7 +10,7 @@ namespace BelraBex.Tests
         {
             Database.Fresh(@"INSERT INTO GarletorProductTypes VALUES (1,'Food',1),(2,'Drinks',1),(3,'Old',0),(4,'Retail',1);
                 INSERT INTO GarletorTerminals VALUES (1,'T1','Bar',1);
-                INSERT INTO GarletorTerminalCategories VALUES (1,1,5),(1,2,0),(1,3,5),(2,4,5);");
+                INSERT INTO GarletorTerminalCategories VALUES (1,1,5),(1,1,5),(1,2,0),(1,3,5),(2,4,5);");
 
             var tCategories = StandalonePOS.GetPOSCategories(1);
 

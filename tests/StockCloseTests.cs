@@ -53,11 +53,13 @@ namespace BelraBex.Tests
         {
             Database.Fresh(KStock);
             StockClose.CloseStock(1);
-            Database.Run("INSERT INTO SdPosTabItems VALUES (2,1,5,3,6,@Now,0); INSERT INTO SdStockTrans VALUES (101,3,1,5,6,1,2,@Now,NULL),(102,4,1,5,NULL,-1,2,@Now,'Broken');");
+            Database.Run(@"INSERT INTO SdPosTabItems VALUES (2,1,5,3,6,@Now,0); INSERT INTO SdStockTrans VALUES (101,3,1,5,6,1,2,@Now,NULL),(102,4,1,5,NULL,-1,2,@Now,'Broken'),(103,0,2,5,NULL,3,0.5,@Now,NULL);
+                INSERT INTO GarletorGoodsOnHand VALUES (4,2,5,3,0.5);");
             StockClose.CloseStock(1);
 
-            Assert.Equal(8m, StockClose.GetStockCloseReportData(2, 5, 1).Single().OpeningStock);
-            var tRow = StockClose.GetStockCloseReportData(1, 2, 5, 1).Single();
+            Assert.Equal(8m, StockClose.GetStockCloseReportData(2, 5, 1).Single(a => a.ProductID == 1).OpeningStock);
+            Assert.Equal(new[] { 1, 2 }, StockClose.GetStockCloseReportData(1, 2, 5, -1).Select(a => a.ProductID));
+            var tRow = StockClose.GetStockCloseReportData(1, 2, 5, 1).Single(a => a.ProductID == 1);
             Assert.Equal(new object[] { 0m, 5m, 5m, 5m, 1m, "6", -1m, "\nBroken", 2 }, new object[] { tRow.OpeningStock, tRow.ClosingStock, tRow.Sales, tRow.AverageSellingPrice, tRow.UnitsTransferedToStorageArea, tRow.TransferedToStorageAreaIDs, tRow.Variance, tRow.VarianceReason, tRow.MergedCount });
         }
 
