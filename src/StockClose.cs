@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using SBase;
-using BelraBex;
 using System.Linq;
 
 namespace BelraBex
@@ -119,13 +118,13 @@ namespace BelraBex
             int tInsertIndex = 0;
             var tDateRangeList = new List<StockCloseDetails.StockCloseByStorageAreaStruct>();
             
-           var dates = Enumerable.
+           var tClosingStockListIDs = Enumerable.
         Range(pFromClosingStockListID, (pToClosingStockListID - pFromClosingStockListID) + 1).  // (pToClosingStockListID - pFromClosingStockListID) + 1, calc no of stock closes. add 1 to include the first one.
         ToArray();
-            foreach(var index in dates)
+            foreach(var tClosingStockListID in tClosingStockListIDs)
             {
-                var tList = GetStockCloseReportData(index, pStorageAreaID, pProductID);
-                if (index == pFromClosingStockListID)
+                var tList = GetStockCloseReportData(tClosingStockListID, pStorageAreaID, pProductID);
+                if (tClosingStockListID == pFromClosingStockListID)
                 {
                     tDateRangeList.AddRange(tList);
                 }
@@ -133,34 +132,34 @@ namespace BelraBex
                 {
                     for (int i = 0; i < tList.Count; i++)
                     {
-                        var dataList = tList[i];
+                        var dataRow = tList[i];
                         tFound = false;
 
                         StockCloseDetails.StockCloseByStorageAreaStruct masterRow = default(StockCloseDetails.StockCloseByStorageAreaStruct);
                         for (int j = 0; j < tDateRangeList.Count; j++)
                         {
                             masterRow = tDateRangeList[j];
-                            if (masterRow.StorageAreaID == dataList.StorageAreaID && masterRow.ProductID == dataList.ProductID && masterRow.StockUpdated == dataList.StockUpdated)
+                            if (masterRow.StorageAreaID == dataRow.StorageAreaID && masterRow.ProductID == dataRow.ProductID && masterRow.StockUpdated == dataRow.StockUpdated)
                             {
                                 tFound = true;
-                                masterRow.ClosingStock = dataList.ClosingStock;
-                                masterRow.PurchasedUnits += dataList.PurchasedUnits;
-                                masterRow.Sales += dataList.Sales;
-                                masterRow.IssuedStock += dataList.IssuedStock;
-                                masterRow.UnitsTransferedToStorageArea += dataList.UnitsTransferedToStorageArea;
+                                masterRow.ClosingStock = dataRow.ClosingStock;
+                                masterRow.PurchasedUnits += dataRow.PurchasedUnits;
+                                masterRow.Sales += dataRow.Sales;
+                                masterRow.IssuedStock += dataRow.IssuedStock;
+                                masterRow.UnitsTransferedToStorageArea += dataRow.UnitsTransferedToStorageArea;
 
-                                masterRow.TransferedToStorageAreaIDs = unionStorageAreaIDs(masterRow.TransferedToStorageAreaIDs, dataList.TransferedToStorageAreaIDs);
+                                masterRow.TransferedToStorageAreaIDs = unionStorageAreaIDs(masterRow.TransferedToStorageAreaIDs, dataRow.TransferedToStorageAreaIDs);
 
-                                masterRow.UnitsRecievedFromStorageArea += dataList.UnitsRecievedFromStorageArea;
-                                masterRow.RecievedFromStorageAreaIDs = unionStorageAreaIDs(masterRow.RecievedFromStorageAreaIDs, dataList.RecievedFromStorageAreaIDs);
+                                masterRow.UnitsRecievedFromStorageArea += dataRow.UnitsRecievedFromStorageArea;
+                                masterRow.RecievedFromStorageAreaIDs = unionStorageAreaIDs(masterRow.RecievedFromStorageAreaIDs, dataRow.RecievedFromStorageAreaIDs);
 
-                                masterRow.Variance += dataList.Variance;
-                                masterRow.VarianceReason += "\n" + dataList.VarianceReason;
-                                masterRow.VarianceCostPerUnitAvg += dataList.VarianceCostPerUnitAvg;
-                                masterRow.CostPrice += dataList.CostPrice;
-                                masterRow.AverageSellingPrice += dataList.AverageSellingPrice;
-                                masterRow.CountTrans += dataList.CountTrans;
-                                masterRow.StockLoss += dataList.StockLoss;
+                                masterRow.Variance += dataRow.Variance;
+                                masterRow.VarianceReason += "\n" + dataRow.VarianceReason;
+                                masterRow.VarianceCostPerUnitAvg += dataRow.VarianceCostPerUnitAvg;
+                                masterRow.CostPrice += dataRow.CostPrice;
+                                masterRow.AverageSellingPrice += dataRow.AverageSellingPrice;
+                                masterRow.CountTrans += dataRow.CountTrans;
+                                masterRow.StockLoss += dataRow.StockLoss;
                                 if (masterRow.MergedCount <= 0)
                                 {
                                     masterRow.MergedCount = 1;
@@ -174,21 +173,21 @@ namespace BelraBex
 
                         if (!tFound)
                         {
-                            if (dataList.StockUpdated)
+                            if (dataRow.StockUpdated)
                             {
-                                tInsertIndex = tDateRangeList.FindLastIndex(r => r.StockUpdated == true && r.StorageAreaID == dataList.StorageAreaID);
+                                tInsertIndex = tDateRangeList.FindLastIndex(r => r.StockUpdated == true && r.StorageAreaID == dataRow.StorageAreaID);
                                 tInsertIndex++;
                                 if (tInsertIndex < 0 || tInsertIndex > tDateRangeList.Count)
                                 {
                                     tInsertIndex = 0;
                                 }
-                                tDateRangeList.Insert(tInsertIndex, dataList);
+                                tDateRangeList.Insert(tInsertIndex, dataRow);
                             }
                             else
                             {
-                                if (tDateRangeList.FindIndex(P => P.ProductID == dataList.ProductID && P.StorageAreaID == dataList.StorageAreaID) < 0)
+                                if (tDateRangeList.FindIndex(P => P.ProductID == dataRow.ProductID && P.StorageAreaID == dataRow.StorageAreaID) < 0)
                                 {
-                                    tDateRangeList.Add(dataList);
+                                    tDateRangeList.Add(dataRow);
                                 }
                             }
                         }
@@ -238,41 +237,41 @@ namespace BelraBex
                 tStr = tStr + " AND (ProductID=@ProductID OR MaterProductID=@ProductID OR SmallUnitProductID=@ProductID)";
             }
             tStr = tStr + " ORDER BY ClosingStockDataID";
-            using (IDatabase dbCurrentCase = DatabaseHandler.GetDatabaseHandler())
+            using (IDatabase db = DatabaseHandler.GetDatabaseHandler())
             {
-                dbCurrentCase.CreateCommand(tStr, null);
-                dbCurrentCase.AddParameter("@ClosingStockListID", DbType.Int32, pClosingStockListID, ParameterDirection.Input);
-                dbCurrentCase.AddParameter("@StorageAreaID", DbType.Int32, pStorageAreaID, ParameterDirection.Input);
-                dbCurrentCase.AddParameter("@ProductID", DbType.Int32, pProductID, ParameterDirection.Input);
-                using (DbDataReader tR = dbCurrentCase.ExecuteReader())
+                db.CreateCommand(tStr, null);
+                db.AddParameter("@ClosingStockListID", DbType.Int32, pClosingStockListID, ParameterDirection.Input);
+                db.AddParameter("@StorageAreaID", DbType.Int32, pStorageAreaID, ParameterDirection.Input);
+                db.AddParameter("@ProductID", DbType.Int32, pProductID, ParameterDirection.Input);
+                using (DbDataReader tR = db.ExecuteReader())
                 {
                     while (tR.Read())
                     {
                         tIndividualStockCloseByStorageAreaStruct = new StockCloseDetails.StockCloseByStorageAreaStruct();
-                        tIndividualStockCloseByStorageAreaStruct.ProductID = dbCurrentCase.SQLGetId(tR, 2);
-                        tIndividualStockCloseByStorageAreaStruct.OpeningStock = dbCurrentCase.SQLGetDecimal(tR, 3);
-                        tIndividualStockCloseByStorageAreaStruct.ClosingStock = dbCurrentCase.SQLGetDecimal(tR, 4);
-                        tIndividualStockCloseByStorageAreaStruct.PurchasedUnits = dbCurrentCase.SQLGetDecimal(tR, 5);
-                        tIndividualStockCloseByStorageAreaStruct.Sales = dbCurrentCase.SQLGetDecimal(tR, 6);
-                        tIndividualStockCloseByStorageAreaStruct.IssuedStock = dbCurrentCase.SQLGetDecimal(tR, 7);
-                        tIndividualStockCloseByStorageAreaStruct.UnitsTransferedToStorageArea = dbCurrentCase.SQLGetDecimal(tR, 8);
-                        tIndividualStockCloseByStorageAreaStruct.TransferedToStorageAreaIDs = dbCurrentCase.SQLGetString(tR, 9);
-                        tIndividualStockCloseByStorageAreaStruct.UnitsRecievedFromStorageArea = dbCurrentCase.SQLGetDecimal(tR, 10);
-                        tIndividualStockCloseByStorageAreaStruct.RecievedFromStorageAreaIDs = dbCurrentCase.SQLGetString(tR, 11);
-                        tIndividualStockCloseByStorageAreaStruct.Variance = dbCurrentCase.SQLGetDecimal(tR, 12);
-                        tIndividualStockCloseByStorageAreaStruct.VarianceReason = dbCurrentCase.SQLGetString(tR, 13);
-                        tIndividualStockCloseByStorageAreaStruct.VarianceCostPerUnitAvg = dbCurrentCase.SQLGetDecimal(tR, 14);
-                        tIndividualStockCloseByStorageAreaStruct.CostPrice = dbCurrentCase.SQLGetDecimal(tR, 15);
-                        tIndividualStockCloseByStorageAreaStruct.AverageSellingPrice = dbCurrentCase.SQLGetDecimal(tR, 16);
-                        tIndividualStockCloseByStorageAreaStruct.StorageAreaID = dbCurrentCase.SQLGetId(tR, 17);
-                        tIndividualStockCloseByStorageAreaStruct.StockUpdated = dbCurrentCase.SQLGetBoolean(tR, 18);
-                        tIndividualStockCloseByStorageAreaStruct.IsSmallerUnit = dbCurrentCase.SQLGetBoolean(tR, 19);
-                        tIndividualStockCloseByStorageAreaStruct.MaterProductID = dbCurrentCase.SQLGetId(tR, 20);
-                        tIndividualStockCloseByStorageAreaStruct.SmallUnitProductID = dbCurrentCase.SQLGetId(tR, 21);
-                        tIndividualStockCloseByStorageAreaStruct.IsRecipe = dbCurrentCase.SQLGetBoolean(tR, 22);
-                        tIndividualStockCloseByStorageAreaStruct.CountTrans = dbCurrentCase.SQLGetId(tR, 23);
-                        tIndividualStockCloseByStorageAreaStruct.ProductName = dbCurrentCase.SQLGetString(tR, 24);
-                        tIndividualStockCloseByStorageAreaStruct.StockLoss = dbCurrentCase.SQLGetDecimal(tR, 25);
+                        tIndividualStockCloseByStorageAreaStruct.ProductID = db.SQLGetId(tR, 2);
+                        tIndividualStockCloseByStorageAreaStruct.OpeningStock = db.SQLGetDecimal(tR, 3);
+                        tIndividualStockCloseByStorageAreaStruct.ClosingStock = db.SQLGetDecimal(tR, 4);
+                        tIndividualStockCloseByStorageAreaStruct.PurchasedUnits = db.SQLGetDecimal(tR, 5);
+                        tIndividualStockCloseByStorageAreaStruct.Sales = db.SQLGetDecimal(tR, 6);
+                        tIndividualStockCloseByStorageAreaStruct.IssuedStock = db.SQLGetDecimal(tR, 7);
+                        tIndividualStockCloseByStorageAreaStruct.UnitsTransferedToStorageArea = db.SQLGetDecimal(tR, 8);
+                        tIndividualStockCloseByStorageAreaStruct.TransferedToStorageAreaIDs = db.SQLGetString(tR, 9);
+                        tIndividualStockCloseByStorageAreaStruct.UnitsRecievedFromStorageArea = db.SQLGetDecimal(tR, 10);
+                        tIndividualStockCloseByStorageAreaStruct.RecievedFromStorageAreaIDs = db.SQLGetString(tR, 11);
+                        tIndividualStockCloseByStorageAreaStruct.Variance = db.SQLGetDecimal(tR, 12);
+                        tIndividualStockCloseByStorageAreaStruct.VarianceReason = db.SQLGetString(tR, 13);
+                        tIndividualStockCloseByStorageAreaStruct.VarianceCostPerUnitAvg = db.SQLGetDecimal(tR, 14);
+                        tIndividualStockCloseByStorageAreaStruct.CostPrice = db.SQLGetDecimal(tR, 15);
+                        tIndividualStockCloseByStorageAreaStruct.AverageSellingPrice = db.SQLGetDecimal(tR, 16);
+                        tIndividualStockCloseByStorageAreaStruct.StorageAreaID = db.SQLGetId(tR, 17);
+                        tIndividualStockCloseByStorageAreaStruct.StockUpdated = db.SQLGetBoolean(tR, 18);
+                        tIndividualStockCloseByStorageAreaStruct.IsSmallerUnit = db.SQLGetBoolean(tR, 19);
+                        tIndividualStockCloseByStorageAreaStruct.MaterProductID = db.SQLGetId(tR, 20);
+                        tIndividualStockCloseByStorageAreaStruct.SmallUnitProductID = db.SQLGetId(tR, 21);
+                        tIndividualStockCloseByStorageAreaStruct.IsRecipe = db.SQLGetBoolean(tR, 22);
+                        tIndividualStockCloseByStorageAreaStruct.CountTrans = db.SQLGetId(tR, 23);
+                        tIndividualStockCloseByStorageAreaStruct.ProductName = db.SQLGetString(tR, 24);
+                        tIndividualStockCloseByStorageAreaStruct.StockLoss = db.SQLGetDecimal(tR, 25);
                         tStockCloseDetailsStructs.Add(tIndividualStockCloseByStorageAreaStruct);
                     }
                 }
@@ -287,15 +286,15 @@ namespace BelraBex
             {
                 string sql = "SELECT TOP 1 CloseDate FROM SdClosingStockList ORDER BY ClosingStockListID DESC";
 
-                using (IDatabase dbCurrentCase = DatabaseHandler.GetDatabaseHandler())
+                using (IDatabase db = DatabaseHandler.GetDatabaseHandler())
                 {
-                    dbCurrentCase.CreateCommand(sql, null);
-                    dbCurrentCase.SetCommandTimeout(0);
-                    using (DbDataReader tR = dbCurrentCase.ExecuteReader())
+                    db.CreateCommand(sql, null);
+                    db.SetCommandTimeout(0);
+                    using (DbDataReader tR = db.ExecuteReader())
                     {
                         while (tR.Read())
                         {
-                            tDate = dbCurrentCase.SQLGetDateTime(tR, 0);
+                            tDate = db.SQLGetDateTime(tR, 0);
                         }
                     }
                 }
