@@ -20,14 +20,14 @@ namespace BelraBex
                 {
                     if (tProductType.IsActive == true)
                     {
-                        foreach (Structs.CategoryStoragePrinter tALLocation in tSdhTerminal.CategoryStoragePrinterList.Where(a => a.CategoryID == tProductType.ProductTypeID).ToList())
+                        foreach (Structs.CategoryStoragePrinter tAllocation in tSdhTerminal.CategoryStoragePrinterList.Where(a => a.CategoryID == tProductType.ProductTypeID).ToList())
                         {
                             tPOSCategory = new POSCategory();
                             tPOSCategory.ProductTypeID = tProductType.ProductTypeID;
                             tPOSCategory.Name = tProductType.Name;
-                            if (tALLocation.StorageAreaID > 0)
+                            if (tAllocation.StorageAreaID > 0)
                             {
-                                tPOSCategory.StorageAreaID = tALLocation.StorageAreaID;
+                                tPOSCategory.StorageAreaID = tAllocation.StorageAreaID;
                             }
                             if (!tPOSCategoriesList.Exists(a => a.ProductTypeID == tPOSCategory.ProductTypeID && a.StorageAreaID == tPOSCategory.StorageAreaID))
                             {
